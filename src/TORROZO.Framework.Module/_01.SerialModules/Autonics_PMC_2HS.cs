@@ -145,7 +145,7 @@ namespace TORROZO.Framework.Module
                 switch (cmd[0])
                 {
                     case "ERD":
-                        string[] aa = cmd[1].Split('X');
+                        string[] aa = cmd[1].Split('X', 'Y');
                         int status = int.Parse(aa[1]);
                         BitArray bitArray = new BitArray(new int[] { status });
                         break;

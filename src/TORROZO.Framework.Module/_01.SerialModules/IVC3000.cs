@@ -5,7 +5,7 @@ using log4net;
 
 namespace TORROZO.Framework.Module._01_SerialModules
 {
-    class IVC3000 : SerialModule
+    public class IVC3000 : SerialModule
     {
 
         private enum Read_Cmd
