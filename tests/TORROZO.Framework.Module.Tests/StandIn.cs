@@ -34,6 +34,8 @@ namespace TORROZO.Framework.Module.Tests
             device.Close();
             socat.Kill();
             socat.WaitForExit();
+            File.Delete(Port);
+            File.Delete(Port + ".dev");
         }
     }
 }
