@@ -6,7 +6,7 @@ using log4net;
 
 namespace TORROZO.Framework.Module._00_Communication
 {
-    class SocketModule
+    public class SocketModule
     {
         public Socket Client { get; private set; }
         public string ip { get; private set; }
@@ -52,6 +52,7 @@ namespace TORROZO.Framework.Module._00_Communication
                     Client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
                 IPEndPoint remote_ep = new IPEndPoint(IPAddress.Parse(ip), port);
+                Client.Connect(remote_ep);
 
                 return true;
             }
@@ -75,6 +76,7 @@ namespace TORROZO.Framework.Module._00_Communication
                 byte[] byteData = Encoding.Default.GetBytes(data);
 
                 Client.BeginSend(byteData, 0, byteData.Length, SocketFlags.None, new AsyncCallback(SendCallback), Client);
+                WriteSendLog(data);
             }
             catch (Exception e)
             {
