@@ -1,3 +1,4 @@
+using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -10,16 +11,14 @@ namespace TORROZO.Framework.Module.Tests
     public class SocketModuleTests
     {
         [Fact]
-        public void Connect_sends_texts_in_order_logs_them_and_disconnects()
+        public async Task Connect_sends_texts_in_order_logs_them_and_disconnects()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var client = new SocketModule("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port) { UseSendLog = true };
 
             Assert.True(client.Connect());
-            Task<TcpClient> accept = listener.AcceptTcpClientAsync();
-            Assert.True(accept.Wait(2000));
-            using TcpClient peer = accept.Result;
+            using TcpClient peer = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(2));
             client.Send("HELLO");
             client.Send("WORLD");
 

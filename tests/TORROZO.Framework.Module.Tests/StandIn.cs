@@ -4,6 +4,10 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Threading;
+using Xunit;
+
+// SendWaitData polls the port for its whole read timeout and keeps a core busy; tests one at a time leave the stand-ins a core to answer.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace TORROZO.Framework.Module.Tests
 {
