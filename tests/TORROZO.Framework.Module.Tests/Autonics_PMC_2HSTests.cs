@@ -4,12 +4,18 @@ namespace TORROZO.Framework.Module.Tests
 {
     public class Autonics_PMC_2HSTests
     {
+        static Autonics_PMC_2HS Open(StandIn device)
+        {
+            var stage = new Autonics_PMC_2HS(device.Port, 9600) { UseExceptionLog = true };
+            stage.Open();
+            return stage;
+        }
+
         [Fact]
         public void Speed_set_per_axis_is_read_back()
         {
             using var device = new StandIn("pmc2hs");
-            var stage = new Autonics_PMC_2HS(device.Port, 9600);
-            stage.Open();
+            var stage = Open(device);
 
             stage.Set_Speed_X(150);
             stage.Set_Speed_Y(250);
@@ -23,8 +29,7 @@ namespace TORROZO.Framework.Module.Tests
         public void Absolute_move_is_read_back_negative_included()
         {
             using var device = new StandIn("pmc2hs");
-            var stage = new Autonics_PMC_2HS(device.Port, 9600);
-            stage.Open();
+            var stage = Open(device);
 
             stage.Move_X_ABS(-1234);
             stage.Move_Y_ABS(5678);
@@ -38,8 +43,7 @@ namespace TORROZO.Framework.Module.Tests
         public void State_follows_home_jog_and_stop()
         {
             using var device = new StandIn("pmc2hs");
-            var stage = new Autonics_PMC_2HS(device.Port, 9600);
-            stage.Open();
+            var stage = Open(device);
 
             stage.Home_X();
             stage.Request_State_X();
@@ -67,8 +71,7 @@ namespace TORROZO.Framework.Module.Tests
         public void Error_and_version_replies_are_read_without_exception()
         {
             using var device = new StandIn("pmc2hs");
-            var stage = new Autonics_PMC_2HS(device.Port, 9600) { UseExceptionLog = true };
-            stage.Open();
+            var stage = Open(device);
 
             stage.Request_Error_X();
             stage.Request_Error_Y();
