@@ -6,6 +6,8 @@ namespace TORROZO.Framework.Module.Tests
     public class IVC3000Tests
     {
         // 스탠드인 값: 압력 1.5, MFC 레인지 200, 유량 40 %, 설정 유량 25 %
+        static StandIn Device() => new StandIn("ivc3000", "1.5", "200", "40", "25");
+
         static IVC3000 Open(StandIn device)
         {
             var ivc = new IVC3000(device.Port, 9600);
@@ -16,7 +18,7 @@ namespace TORROZO.Framework.Module.Tests
         [Fact]
         public void Valve_position_set_is_read_back()
         {
-            using var device = new StandIn("ivc3000", "1.5", "200", "40", "25");
+            using var device = Device();
             var ivc = Open(device);
 
             ivc.SetValvePos("42");
@@ -28,7 +30,7 @@ namespace TORROZO.Framework.Module.Tests
         [Fact]
         public void Pressure_is_reply_times_ten()
         {
-            using var device = new StandIn("ivc3000", "1.5", "200", "40", "25");
+            using var device = Device();
             var ivc = Open(device);
 
             ivc.Request_SystemPressure();
@@ -39,7 +41,7 @@ namespace TORROZO.Framework.Module.Tests
         [Fact]
         public void Flows_are_range_times_percent()
         {
-            using var device = new StandIn("ivc3000", "1.5", "200", "40", "25");
+            using var device = Device();
             var ivc = Open(device);
 
             ivc.Request_MFCRange();
@@ -53,7 +55,7 @@ namespace TORROZO.Framework.Module.Tests
         [Fact]
         public void MFC_valve_opens_and_closes()
         {
-            using var device = new StandIn("ivc3000", "1.5", "200", "40", "25");
+            using var device = Device();
             var ivc = Open(device);
 
             ivc.RUN_MFCOpen(true);
