@@ -25,6 +25,12 @@ namespace TORROZO.Framework.Module.Tests
             ivc.Request_ThrottleValvePos();
 
             Assert.Equal("42", ivc.VlvPos);
+
+            // 정수가 아닌 위치는 보내지 않습니다.
+            ivc.SetValvePos("12.5");
+            ivc.Request_ThrottleValvePos();
+
+            Assert.Equal("42", ivc.VlvPos);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace TORROZO.Framework.Module.Tests
@@ -27,6 +28,23 @@ namespace TORROZO.Framework.Module.Tests
             Assert.Equal("POS 00000005,00000000\r", Encoding.ASCII.GetString(port.SendWaitData(Encoding.ASCII.GetBytes("POS\r"))));
             Assert.True(port.Close());
             Assert.False(port.isOpen);
+        }
+
+        [Fact]
+        public void A_send_that_throws_wakes_a_sender_waiting_for_the_port()
+        {
+            // 닫힌 포트라 Write가 예외를 던지고, 그 예외를 기록하는 동안 다른 스레드가 포트를 기다립니다.
+            var port = new SerialModule("/tmp/no-such-port-xyz", 9600, 8) { UseExceptionLog = true };
+            var waiting = new Thread(() => port.SendData("B")) { IsBackground = true };
+            Log.OnNext("SerialException", () =>
+            {
+                waiting.Start();
+                while ((waiting.ThreadState & ThreadState.WaitSleepJoin) == 0)
+                    Thread.Sleep(10);
+            });
+
+            Assert.False(port.SendData("A"));
+            Assert.True(waiting.Join(2000));
         }
     }
 }

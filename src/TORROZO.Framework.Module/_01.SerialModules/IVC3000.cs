@@ -260,8 +260,7 @@ namespace TORROZO.Framework.Module._01_SerialModules
         {
             try
             {
-                int iPos = 0;
-                int.TryParse(Pos, out iPos);
+                int iPos = int.Parse(Pos);
                 SET_ThrottleVlvPointType(1, 0);
                 SET_ThrottleVlvPoint(1, iPos);
                 RUN_ThrottleVlvPoint(1);

@@ -225,7 +225,11 @@ namespace TORROZO.Framework.Module
             catch (Exception e)
             {
                 WriteExceptionLog(e.Message);
-                this.lockcheck = false;
+                lock (thislock)
+                {
+                    this.lockcheck = false;
+                    Monitor.Pulse(thislock);
+                }
                 return false;
             }
         }
@@ -255,7 +259,11 @@ namespace TORROZO.Framework.Module
             catch (Exception e)
             {
                 WriteExceptionLog(e.Message);
-                this.lockcheck = false;
+                lock (thislock)
+                {
+                    this.lockcheck = false;
+                    Monitor.Pulse(thislock);
+                }
                 return false;
             }
         }
@@ -286,7 +294,11 @@ namespace TORROZO.Framework.Module
             catch (Exception e)
             {
                 WriteExceptionLog(e.Message);
-                this.lockcheck = false;
+                lock (thislock)
+                {
+                    this.lockcheck = false;
+                    Monitor.Pulse(thislock);
+                }
                 return false;
             }
         }
@@ -342,7 +354,11 @@ namespace TORROZO.Framework.Module
             catch (Exception e)
             {
                 WriteExceptionLog(e.Message);
-                this.lockcheck = false;
+                lock (thislock)
+                {
+                    this.lockcheck = false;
+                    Monitor.Pulse(thislock);
+                }
                 return null;
             }
         }
@@ -398,7 +414,11 @@ namespace TORROZO.Framework.Module
             catch (Exception e)
             {
                 WriteExceptionLog(e.Message);
-                this.lockcheck = false;
+                lock (thislock)
+                {
+                    this.lockcheck = false;
+                    Monitor.Pulse(thislock);
+                }
                 return null;
             }
         }
@@ -454,7 +474,11 @@ namespace TORROZO.Framework.Module
             catch (Exception e)
             {
                 WriteExceptionLog(e.Message);
-                this.lockcheck = false;
+                lock (thislock)
+                {
+                    this.lockcheck = false;
+                    Monitor.Pulse(thislock);
+                }
                 return null;
             }
         }
