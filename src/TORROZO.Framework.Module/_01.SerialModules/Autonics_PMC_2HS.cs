@@ -145,8 +145,8 @@ namespace TORROZO.Framework.Module
                 switch (cmd[0])
                 {
                     case "ERD":
-                        string[] aa = cmd[1].Split('X', 'Y');
-                        int status = int.Parse(aa[1]);
+                        string[] erd_data = cmd[1].Split('X', 'Y');
+                        int status = int.Parse(erd_data[1]);
                         BitArray bitArray = new BitArray(new int[] { status });
                         break;
                     case "INR":
@@ -166,19 +166,19 @@ namespace TORROZO.Framework.Module
                         }
                         break;
                     case "SPD":
-                        string cmd_x = Encoding.Default.GetString(recvData);
-                        string[] cmd_1 = cmd_x.Split('D');
-                        string[] cmd_2 = cmd_1[1].Split(',');
+                        string spd_data = Encoding.Default.GetString(recvData);
+                        string[] spd_parts = spd_data.Split('D');
+                        string[] speed_xy = spd_parts[1].Split(',');
                         int value = 0;
-                        if (int.TryParse(cmd_2[0], out value))
+                        if (int.TryParse(speed_xy[0], out value))
                             SpeedX = value;
-                        if (int.TryParse(cmd_2[1], out value))
+                        if (int.TryParse(speed_xy[1], out value))
                             SpeedY = value;
                         break;
                     case "POS":
-                        string[] cmd_3 = cmd[1].Split(',');
-                        PosX = Convert.ToInt32(cmd_3[0], 16);
-                        PosY = Convert.ToInt32(cmd_3[1].Split(CR)[0], 16);
+                        string[] pos_xy = cmd[1].Split(',');
+                        PosX = Convert.ToInt32(pos_xy[0], 16);
+                        PosY = Convert.ToInt32(pos_xy[1].Split(CR)[0], 16);
                         break;
                 }
             }

@@ -115,16 +115,16 @@ namespace TORROZO.Framework.Module._01_SerialModules
                 switch (ReadCmd)
                 {
                     case Read_Cmd.SystemPressure:
-                        string[] cmd_data = cmd.Replace("+", "\r").Split('P');
-                        Pressure = (Convert.ToDouble(cmd_data[1]) * 10).ToString();
+                        string[] pressure_data = cmd.Replace("+", "\r").Split('P');
+                        Pressure = (Convert.ToDouble(pressure_data[1]) * 10).ToString();
                         break;
                     case Read_Cmd.ThrottleValvePos:
-                        string[] cmd_data2 = cmd.Replace("+", "\r").Split('V');
-                        VlvPos = Convert.ToDouble(cmd_data2[1]).ToString();
+                        string[] vlvpos_data = cmd.Replace("+", "\r").Split('V');
+                        VlvPos = Convert.ToDouble(vlvpos_data[1]).ToString();
                         break;
                     case Read_Cmd.MFCFlow:
-                        string[] cmd_data3 = cmd.Split('+');
-                        MFCFlow = (int.Parse(MFCRange) * Convert.ToDouble(cmd_data3[1])/100).ToString();
+                        string[] flow_data = cmd.Split('+');
+                        MFCFlow = (int.Parse(MFCRange) * Convert.ToDouble(flow_data[1])/100).ToString();
                         break;
                     case Read_Cmd.MFCOpen:
                         MFCOpen = cmd.Substring(2, 1) == "1" ? true : false;
