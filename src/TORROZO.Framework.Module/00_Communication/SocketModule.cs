@@ -58,8 +58,7 @@ namespace TORROZO.Framework.Module._00_Communication
             }
             catch (Exception e)
             {
-                string msg = e.Message;
-                WriteExceptionLog(msg);
+                WriteExceptionLog(e.Message);
                 return false;
             }
         }
@@ -80,8 +79,7 @@ namespace TORROZO.Framework.Module._00_Communication
             }
             catch (Exception e)
             {
-                string msg = e.Message;
-                WriteExceptionLog(msg);
+                WriteExceptionLog(e.Message);
             }
         }
         public void SendCallback(IAsyncResult ar)
@@ -90,12 +88,11 @@ namespace TORROZO.Framework.Module._00_Communication
             {
                 Socket handler = (Socket)ar.AsyncState;
 
-                int bytesSent = (handler).EndSend(ar);
+                handler.EndSend(ar);
             }
             catch (Exception e)
             {
-                string msg = e.Message;
-                WriteExceptionLog(msg);
+                WriteExceptionLog(e.Message);
             }
         }
         #endregion

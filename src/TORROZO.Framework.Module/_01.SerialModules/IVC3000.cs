@@ -130,7 +130,7 @@ namespace TORROZO.Framework.Module._01_SerialModules
                         MFCOpen = cmd.Substring(2, 1) == "1" ? true : false;
                         break;
                     case Read_Cmd.MFCSetFlow:
-                        MFCSetFlow = (((int.Parse(MFCRange)) * double.Parse(cmd.Split('+')[1])) / 100).ToString();
+                        MFCSetFlow = (int.Parse(MFCRange) * double.Parse(cmd.Split('+')[1]) / 100).ToString();
                         break;
                     case Read_Cmd.MFCRange:
                         MFCRange = cmd.Split('+')[1];
