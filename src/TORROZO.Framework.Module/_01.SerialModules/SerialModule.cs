@@ -225,11 +225,7 @@ namespace TORROZO.Framework.Module
             catch (Exception e)
             {
                 WriteExceptionLog(e.Message);
-                lock (thislock)
-                {
-                    this.lockcheck = false;
-                    Monitor.Pulse(thislock);
-                }
+                ReleasePort();
                 return false;
             }
         }
@@ -259,11 +255,7 @@ namespace TORROZO.Framework.Module
             catch (Exception e)
             {
                 WriteExceptionLog(e.Message);
-                lock (thislock)
-                {
-                    this.lockcheck = false;
-                    Monitor.Pulse(thislock);
-                }
+                ReleasePort();
                 return false;
             }
         }
@@ -294,11 +286,7 @@ namespace TORROZO.Framework.Module
             catch (Exception e)
             {
                 WriteExceptionLog(e.Message);
-                lock (thislock)
-                {
-                    this.lockcheck = false;
-                    Monitor.Pulse(thislock);
-                }
+                ReleasePort();
                 return false;
             }
         }
@@ -354,11 +342,7 @@ namespace TORROZO.Framework.Module
             catch (Exception e)
             {
                 WriteExceptionLog(e.Message);
-                lock (thislock)
-                {
-                    this.lockcheck = false;
-                    Monitor.Pulse(thislock);
-                }
+                ReleasePort();
                 return null;
             }
         }
@@ -414,11 +398,7 @@ namespace TORROZO.Framework.Module
             catch (Exception e)
             {
                 WriteExceptionLog(e.Message);
-                lock (thislock)
-                {
-                    this.lockcheck = false;
-                    Monitor.Pulse(thislock);
-                }
+                ReleasePort();
                 return null;
             }
         }
@@ -474,12 +454,20 @@ namespace TORROZO.Framework.Module
             catch (Exception e)
             {
                 WriteExceptionLog(e.Message);
-                lock (thislock)
-                {
-                    this.lockcheck = false;
-                    Monitor.Pulse(thislock);
-                }
+                ReleasePort();
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// 송신이 실패했을 때 포트 사용 표시를 풀고 기다리는 송신을 깨웁니다.
+        /// </summary>
+        private void ReleasePort()
+        {
+            lock (thislock)
+            {
+                this.lockcheck = false;
+                Monitor.Pulse(thislock);
             }
         }
 
